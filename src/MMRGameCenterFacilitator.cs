@@ -8,8 +8,8 @@ using System.Text;
 
 public class MMRGameCenterFacilitator : MonoBehaviour {
 
-    private const int GAME_PORT = 25002;
-    private const int MAX_PLAYERS = 4;
+    public const int GAME_PORT = 25002;
+    public const int MAX_PLAYERS = 4;
 	public enum mpStartStates {
 		na,
 		coldStartInternal,
@@ -38,7 +38,7 @@ public class MMRGameCenterFacilitator : MonoBehaviour {
 	private bool connecting;
 	private int netSpeed;
 	private string wanIP=string.Empty;
-	string pingTarget = "216.146.38.70";
+	public string pingTarget = "216.146.38.70";
 	private string shortenedGUID=string.Empty;
 	private string wanNetID=string.Empty;
 

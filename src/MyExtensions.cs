@@ -8,5 +8,6 @@ public static class MyExtensions
 	public static void SetActiveRecursively(this GameObject go, bool active)
 	{
 		Debug.Log ("Setting active recursively");
+		go.SetActive (active);
 	}
 }
