@@ -57,7 +57,8 @@ public class Scene
 		NetService.CloseSession();
 		menu.SendMessage("CancelOnlineConnection");
 		menu.mpError = null;
-		RunFor(0.5f);
+		// What the cancelled match still runs ends within a share of its HostData.
+		RunFor(3.5f);
 		RunUntil(() => !Resolving);
 		NetService.CloseSession();
 		Network.Disconnect();
