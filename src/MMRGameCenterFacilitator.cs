@@ -368,12 +368,11 @@ public class MMRGameCenterFacilitator : MonoBehaviour {
         };
     }
     private HostData ReconstructHostData(SerializableHostData hostData) {
-        // connectedPlayers is copied into playerLimit here.
         return new HostData {
 			useNat = hostData.useNat,
 			gameType = hostData.gameType,
 			gameName = hostData.gameName,
-			playerLimit = hostData.connectedPlayers,
+			playerLimit = hostData.playerLimit,
 			port = hostData.port,
 			ip = hostData.ip,
 			passwordProtected = hostData.passwordProtected,
@@ -449,6 +448,9 @@ public class MMRGameCenterFacilitator : MonoBehaviour {
 	                    if(debug){
 	                        Debug.Log(err);
 						}
+	                    connecting=true;
+	                    connectionAttempts++;
+	                    yield return StartCoroutine(WaitForSecondsCS(10));
 	                }else{
 	                	connecting=true;
 	                    if(debug){
@@ -580,7 +582,7 @@ public class MMRGameCenterFacilitator : MonoBehaviour {
 			Debug.Log("Resolving Wan IP");
 		}
 		SetFeedbackMenuItem(2, "Resolving IP address.");
-		if(wanIP==null){
+		if(wanIP==string.Empty || wanIP=="-1"){
 			StartCoroutine(ResolveExternalIP());
 			yield return null;
 		}
@@ -605,10 +607,9 @@ public class MMRGameCenterFacilitator : MonoBehaviour {
         if (dynDNSwanIp.error == null) {
 			//Parse out the Ip (blooody horribly ad-hoc method)
 			ipAddress=dynDNSwanIp.text;
-			// Keep the text after the first ':' and up to the next '<'. If no '<' follows,
-			// Substring throws.
+			// Keep the text after the first ':' and up to the next '<', if any.
 			ipAddress=ipAddress.Substring(ipAddress.IndexOf(":")+1);
-			ipAddress=ipAddress.Substring(0,ipAddress.IndexOf("<"));
+			ipAddress=ipAddress.Split('<')[0];
 			ipAddress=ipAddress.ToString();
 			if(debug){
 				Debug.Log(changeMadeToIp + ipAddress);
@@ -622,7 +623,7 @@ public class MMRGameCenterFacilitator : MonoBehaviour {
 				//Parse out the Ip (blooody horribly ad-hoc method)
 				ipAddress=nmrWanIpResolver.text;
 				ipAddress=ipAddress.Substring(ipAddress.IndexOf(":")+1);
-				ipAddress=ipAddress.Substring(0,ipAddress.IndexOf("<"));
+				ipAddress=ipAddress.Split('<')[0];
 				ipAddress=ipAddress.ToString();
 				if(debug){
 					Debug.Log(changeMadeToIp + ipAddress);
@@ -746,6 +747,9 @@ public class MMRGameCenterFacilitator : MonoBehaviour {
 		peerData=new ArrayList();
 		startState=mpStartStates.na;
 		lockPing=false;
+		if(connecting){
+	        StopCoroutine("PersistentConnect");
+		}
         connecting=false;
 		timeOutGameCenter=false;
 		hostData=null;
@@ -753,9 +757,6 @@ public class MMRGameCenterFacilitator : MonoBehaviour {
 			StartCoroutine(ResolveWAMNetworkingID());	
 		}
 
-		if(connecting){
-	        StopCoroutine("PersistentConnect");
-		}
 		SetFeedbackMenuItem(0,string.Empty);
 		SetFeedbackMenuItem(1,string.Empty);
 		SetFeedbackMenuItem(2,string.Empty);
@@ -808,7 +809,7 @@ public class SerializableHostData {
         this.port = port;
         this.passwordProtected = passwordProtected;
         this.comment = comment;
-        this.guid = comment;
+        this.guid = guid;
     }
 }
 

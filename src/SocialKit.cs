@@ -131,4 +131,9 @@ public class SocialKit : MonoBehaviour
 	{
 		GameCenterManager.reportAchievementFinished += GCAchievementFinished;
 	}
+	
+	void OnDestroy()
+	{
+		GameCenterManager.reportAchievementFinished -= GCAchievementFinished;
+	}
 }

@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -51,12 +52,12 @@ public class MatchTests
 	}
 
 	// The peer wins: this device has a public address, so it can't host.
-	void JoinPeerAt(int port)
+	void JoinPeerAt(int port, string ip = "127.0.0.1")
 	{
 		Network.publicAddress = true;
 		MatchFound();
 		Scene.FromPeer("recievedHandshakeData", new HandshakeData(50, Peer, true));
-		Scene.FromPeer("recievedHostData", new SerializableHostData { ip = new[] { "127.0.0.1" }, port = port, guid = Peer });
+		Scene.FromPeer("recievedHostData", new SerializableHostData { ip = new[] { ip }, port = port, guid = Peer });
 	}
 
 	[Fact]
@@ -80,6 +81,13 @@ public class MatchTests
 		Assert.Equal("Could not connect to peer's server", scene.menu.mpError);
 		Scene.RunUntil(() => !scene.menu.feedbackMenuOpen);
 		Assert.False(Network.isClient);
+
+		// A connect that fails at once counts as an attempt and waits, not spinning in one frame.
+		scene.Reset();
+		JoinPeerAt(port, "");
+		Assert.True(Task.Run(() => Scene.RunUntil(() => scene.menu.mpError != null)).Wait(30000));
+		Assert.Equal("Could not connect to peer's server", scene.menu.mpError);
+		Scene.RunUntil(() => !scene.menu.feedbackMenuOpen);
 	}
 
 	[Fact]

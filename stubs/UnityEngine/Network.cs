@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-	public enum NetworkConnectionError { NoError, CreateSocketOrThreadFailure, ConnectionFailed }
+	public enum NetworkConnectionError { NoError, CreateSocketOrThreadFailure, ConnectionFailed, EmptyConnectTarget }
 
 	public struct NetworkPlayer
 	{
@@ -84,6 +84,8 @@ namespace UnityEngine
 
 		public static NetworkConnectionError Connect(HostData host)
 		{
+			if (string.IsNullOrEmpty(host.ip[0]))
+				return NetworkConnectionError.EmptyConnectTarget;
 			TcpClient c = new TcpClient();
 			c.ConnectAsync(host.ip[0], host.port).ContinueWith(t => Host.fromBackground.Enqueue(() =>
 			{
