@@ -73,7 +73,7 @@ public class MMRGameCenterFacilitator : MonoBehaviour {
 			// Reading the property while the IP is "-1" starts a background re-resolve. This read
 			// still returns "-1".
 			if(wanIP=="-1"){
-				StartCoroutine(ResolveWAMNetworkingID());
+				StartCoroutine(ResolveWanNetworkID());
 			}
 			return wanIP;
 		}	
@@ -91,7 +91,7 @@ public class MMRGameCenterFacilitator : MonoBehaviour {
 
     // Make this persistent
     void Awake() {
-        StartCoroutine(ResolveWAMNetworkingID());
+        StartCoroutine(ResolveWanNetworkID());
 		// The parent and this component survive scene loads, so a match can continue across
 		// levels.
 		DontDestroyOnLoad(transform.parent.transform);
@@ -120,7 +120,7 @@ public class MMRGameCenterFacilitator : MonoBehaviour {
 		GameCenterMultiplayerManager.playerConnected -= autoMatchPlayerConnected;
 		GameCenterMultiplayerBinding.disconnectFromMatch();
     }
-	IEnumerator ResolveWAMNetworkingID(){
+	IEnumerator ResolveWanNetworkID(){
 		shortenedGUID="|"+Network.player.guid.Substring(Network.player.guid.Length-6);
 		resolvingWanNetworkID=true;
 		yield return StartCoroutine(ResolveExternalIP());	
@@ -754,7 +754,7 @@ public class MMRGameCenterFacilitator : MonoBehaviour {
 		timeOutGameCenter=false;
 		hostData=null;
 		if(!resolvingWanNetworkID){
-			StartCoroutine(ResolveWAMNetworkingID());	
+			StartCoroutine(ResolveWanNetworkID());	
 		}
 
 		SetFeedbackMenuItem(0,string.Empty);
