@@ -94,7 +94,7 @@ public class MMRGameCenterFacilitator : MonoBehaviour {
         StartCoroutine(ResolveWanNetworkID());
 		// The parent and this component survive scene loads, so a match can continue across
 		// levels.
-		DontDestroyOnLoad(transform.parent.transform);
+		DontDestroyOnLoad(transform.parent);
         DontDestroyOnLoad(this);
         GameCenterMultiplayerManager.matchmakerFoundMatch += gkMatchFound;
         GameCenterMultiplayerManager.findMatchFinished += gkMatchFound;
@@ -381,16 +381,13 @@ public class MMRGameCenterFacilitator : MonoBehaviour {
         };
     }
 	string[] FormatIPForHostData(string ipAddress){
-		string[] ip = new string[]{ipAddress};
-			return ip;
+		return new string[]{ipAddress};
 	}
 	private byte[] encodeData(object data) {
 		StringBuilder sb = new StringBuilder();
 		XmlSerializer xsSubmit = new XmlSerializer(data.GetType());
 		xsSubmit.Serialize(new StringWriter(sb), data);
-		string xmlString = sb.ToString();
-		byte[] bytes = System.Text.Encoding.UTF8.GetBytes(xmlString);
-		return bytes;
+		return System.Text.Encoding.UTF8.GetBytes(sb.ToString());
 	}
 	public HostData decodeHostData(byte[] dataBytes){
 		string xmlString = System.Text.Encoding.UTF8.GetString(dataBytes);
@@ -411,8 +408,7 @@ public class MMRGameCenterFacilitator : MonoBehaviour {
 		readerSettings.XmlResolver = null;
 		XmlReader xmlReader = XmlReader.Create(new StringReader(xmlString), readerSettings);
 		XmlSerializer xsSubmit = new XmlSerializer(typeof(HandshakeData));
-		HandshakeData data = (HandshakeData)xsSubmit.Deserialize(xmlReader);
-		return data;
+		return (HandshakeData)xsSubmit.Deserialize(xmlReader);
 	}
 	IEnumerator WaitForHostData() {
 		if (debug){
@@ -610,7 +606,6 @@ public class MMRGameCenterFacilitator : MonoBehaviour {
 			// Keep the text after the first ':' and up to the next '<', if any.
 			ipAddress=ipAddress.Substring(ipAddress.IndexOf(":")+1);
 			ipAddress=ipAddress.Split('<')[0];
-			ipAddress=ipAddress.ToString();
 			if(debug){
 				Debug.Log(changeMadeToIp + ipAddress);
 			}
@@ -624,7 +619,6 @@ public class MMRGameCenterFacilitator : MonoBehaviour {
 				ipAddress=nmrWanIpResolver.text;
 				ipAddress=ipAddress.Substring(ipAddress.IndexOf(":")+1);
 				ipAddress=ipAddress.Split('<')[0];
-				ipAddress=ipAddress.ToString();
 				if(debug){
 					Debug.Log(changeMadeToIp + ipAddress);
 				}

@@ -56,9 +56,7 @@ public class PackedTextureLoader : MonoBehaviour
 		{
 			string referenceName = mat.name.Substring(0, mat.name.IndexOf(" (Instance)"));
 
-			Texture newTexture;
-			newTexture = PackedManager.LoadTexture((int)assetBundleWithTextures, referenceName, false);
-			mat.mainTexture = newTexture;
+			mat.mainTexture = PackedManager.LoadTexture((int)assetBundleWithTextures, referenceName, false);
 		}
 	}
 }

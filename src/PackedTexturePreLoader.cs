@@ -16,7 +16,7 @@ public class PackedTexturePreLoader : MonoBehaviour {
 		{
 			try
 			{
-				mat.mat.mainTexture = PackedManager.LoadTexture((int)mat.bundle, mat.mat.name) as Texture;
+				mat.mat.mainTexture = PackedManager.LoadTexture((int)mat.bundle, mat.mat.name);
 			}
 			catch
 			{

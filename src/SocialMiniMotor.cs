@@ -85,8 +85,7 @@ public class SocialMiniMotor : SocialKitGameDescription
 
 	public override string GetGameCenterAchievementId(string achievementName)
 	{
-		string pre = "ach_";
-		return(pre + achievementName);
+		return("ach_" + achievementName);
 	}
 
 	public override string GetGameCenterLeaderboardId (string trackName)
