@@ -444,19 +444,17 @@ public class MMRGameCenterFacilitator : MonoBehaviour {
 	                    if(debug){
 	                        Debug.Log(err);
 						}
-	                    connecting=true;
-	                    connectionAttempts++;
-	                    yield return StartCoroutine(WaitForSecondsCS(10));
 	                }else{
-	                	connecting=true;
 	                    if(debug){
 	                        Debug.Log("Attempting connection " + (connectionAttempts + 1) + " of " + 10);	
 						}
 						SetFeedbackMenuItem(2, "Attempting connection " + (connectionAttempts + 1) + " of " + 10);
-	                    connectionAttempts++;
-	                    // Each connection attempt gets 10 seconds before the loop checks again.
-	                    yield return StartCoroutine(WaitForSecondsCS(10));
 	                }
+	                // A refused connect counts as an attempt too. Each attempt gets 10 seconds
+	                // before the loop checks again.
+	                connecting=true;
+	                connectionAttempts++;
+	                yield return StartCoroutine(WaitForSecondsCS(10));
 	            } else {
 	                if(!Network.isClient){
 	                    // NetworkService.hostdata was null, when it is supposed to be initialized
